@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 
 namespace AzureServiceHelper
@@ -19,7 +20,7 @@ namespace AzureServiceHelper
                 request.Content = new StreamContent(await image());
                 request.Headers.Add("Ocp-Apim-Subscription-Key", ApiKey);
                 using var response = await client.SendAsync(request);
-                if ((int)response.StatusCode != 429 || attempt == 3)
+                if (response.StatusCode != HttpStatusCode.TooManyRequests || attempt == 3)
                 {
                     return await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<DetectedFace[]>();
                 }
